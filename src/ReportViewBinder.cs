@@ -1,0 +1,11 @@
+using HATL.TaxStar.ZG.Common.Utils;
+
+namespace ETaxStarTaxGold3Client
+{
+    public class ReportViewBinder
+    {
+        public ReportViewBinder()
+        {
+        }
+    }
+}
