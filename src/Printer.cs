@@ -13,6 +13,7 @@ using System.Runtime.InteropServices;
 using ETaxStarTaxGold3Client.DataHelper;
 using ETaxStarTaxGold3Client.Config;
 using System.Security.Cryptography;
+using Excel = Microsoft.Office.Interop.Excel;
 
 namespace ETaxStarTaxGold3Client
 {
@@ -504,7 +505,7 @@ namespace ETaxStarTaxGold3Client
         {
            
 
-            ICSharpCode.SharpZipLib.Checksums.Crc32 crc32 = new ICSharpCode.SharpZipLib.Checksums.Crc32();
+            ICSharpCode.SharpZipLib.Checksum.Crc32 crc32 = new ICSharpCode.SharpZipLib.Checksum.Crc32();
             ICSharpCode.SharpZipLib.Zip.ZipOutputStream s = null;
            
 

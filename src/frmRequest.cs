@@ -6,15 +6,14 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using System.Xml;
 using System.Data;
-using DALROTIA.Common.OfficeHelper;
+using HATL.Common.OfficeHelper;
 using Excel=Microsoft.Office.Interop.Excel;
-using DALROTIA.TaxStar.Control.UIControls.JM_UIControls;
-using DALROTIA.TaxStar.Control.Common;
+using HATL.TaxStar.Control.Common;
 using System.Windows.Forms.Design;
 using AxHEBCASIGNCTRLLib;
 using ETaxStarTaxGold3Client.Util;
 using ETaxStarTaxGold3Client.Config;
-using DALROTIA.OfflineClient.EIWebServiceHelper;
+using HATL.OfflineClient.EIWebServiceHelper;
 
 
 namespace ETaxStarTaxGold3Client
