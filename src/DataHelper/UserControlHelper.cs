@@ -47,7 +47,8 @@ namespace ETaxStarTaxGold3Client.DataHelper
                 save.Dock = DockStyle.Bottom;
                 save.Click += delegate
                 {
-                    editor.Validate();
+                    foreach (TabPage page in tables.TabPages)
+                        ((DataGridView)page.Controls[0]).EndEdit();
                     Directory.CreateDirectory(ReportHelper.ReportFolder);
                     Compresser.CompressDataSetToFile(Path.Combine(ReportHelper.ReportFolder, guid + ".fr"), guid + ".xml", ds);
                     editor.DialogResult = DialogResult.OK;
