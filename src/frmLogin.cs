@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Windows.Forms;
 using System.Xml;
 
@@ -21,7 +22,7 @@ namespace ETaxStarTaxGold3Client
         {
             InitializeComponent();
             XmlDocument doc = new XmlDocument();
-            doc.Load(@"config\Taxpayer.config");
+            doc.Load(Path.Combine("config", "Taxpayer.config"));
             labTaxpayer.Text = doc.DocumentElement["taxpayerName"].InnerText;
             password = doc.DocumentElement["password"].InnerText;
         }

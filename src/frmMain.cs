@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Windows.Forms;
 using System.Xml;
 using ETaxStarTaxGold3Client.Config;
@@ -53,7 +54,7 @@ namespace ETaxStarTaxGold3Client
         private static ReportConfiguration LoadReportConfiguration()
         {
             XmlDocument doc = new XmlDocument();
-            doc.Load(@"config\Taxpayer.config");
+            doc.Load(Path.Combine("config", "Taxpayer.config"));
             ReportConfiguration configuration = new ReportConfiguration();
             configuration.computerCode = doc.DocumentElement["computerCode"].InnerText;
             configuration.taxpayerName = doc.DocumentElement["taxpayerName"].InnerText;

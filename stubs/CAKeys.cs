@@ -102,7 +102,7 @@ namespace ETaxStarTaxGold3Client
         /// </summary>
         public static RSACryptoServiceProvider Load(string file)
         {
-            string path = @"CAKeys\" + file;
+            string path = Path.Combine("CAKeys", file);
             if (!File.Exists(path))
                 return null;
             RSACryptoServiceProvider key = new RSACryptoServiceProvider();

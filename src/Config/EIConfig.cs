@@ -12,7 +12,7 @@ namespace ETaxStarTaxGold3Client.Config
         public static string GetUrl()
         {
             XmlDocument doc = new XmlDocument();
-            doc.Load(@"config\EI.config");
+            doc.Load(Path.Combine("config", "EI.config"));
             XmlNode url = doc.DocumentElement.SelectSingleNode("Url");
             if (url == null || url.InnerText.Trim() == "")
                 throw new ApplicationException("EI.config中未配置服务地址");

@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.IO;
 using System.Xml;
 
 namespace ETaxStarTaxGold3Client.Config
@@ -14,7 +15,7 @@ namespace ETaxStarTaxGold3Client.Config
 
         private FilingReportTypeConfiguration()
         {
-            doc.Load(@"config\FilingReportType.config");
+            doc.Load(Path.Combine("config", "FilingReportType.config"));
         }
 
         public static FilingReportTypeConfiguration GetInstance()

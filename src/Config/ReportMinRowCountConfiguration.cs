@@ -1,3 +1,4 @@
+using System.IO;
 using System.Xml;
 
 namespace ETaxStarTaxGold3Client.Config
@@ -12,7 +13,7 @@ namespace ETaxStarTaxGold3Client.Config
 
         private ReportMinRowCountConfiguration()
         {
-            doc.Load(@"config\ReportMinRowCount.config");
+            doc.Load(Path.Combine("config", "ReportMinRowCount.config"));
         }
 
         public static ReportMinRowCountConfiguration GetInstance()

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Xml;
 using HATL.TaxStar.SBZS.Report;
 
@@ -18,7 +19,7 @@ namespace ETaxStarTaxGold3Client.Config
         public ReportTypeConfiguration()
         {
             XmlDocument doc = new XmlDocument();
-            doc.Load(@"config\ReportType.config");
+            doc.Load(Path.Combine("config", "ReportType.config"));
             allowExist = doc.DocumentElement.GetAttribute("AllowExist") == "true";
             foreach (XmlElement report in doc.DocumentElement.SelectNodes("Report"))
             {

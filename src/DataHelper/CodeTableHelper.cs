@@ -1,4 +1,5 @@
 using System.Data;
+using System.IO;
 
 namespace ETaxStarTaxGold3Client.DataHelper
 {
@@ -10,7 +11,7 @@ namespace ETaxStarTaxGold3Client.DataHelper
         public DataTable GetCodeTable(string name)
         {
             DataSet ds = new DataSet();
-            ds.ReadXml(@"config\" + name + ".xml");
+            ds.ReadXml(Path.Combine("config", name + ".xml"));
             return ds.Tables[0];
         }
     }

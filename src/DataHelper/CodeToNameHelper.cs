@@ -18,7 +18,7 @@ namespace ETaxStarTaxGold3Client.DataHelper
                     if (!column.ColumnName.EndsWith("_DM"))
                         continue;
                     string item = column.ColumnName.Substring(0, column.ColumnName.Length - 3);
-                    if (!File.Exists(@"config\ZD_" + item + ".xml"))
+                    if (!File.Exists(Path.Combine("config", "ZD_" + item + ".xml")))
                         continue;
                     DataTable codes = new CodeTableHelper().GetCodeTable("ZD_" + item);
                     foreach (DataRow row in table.Rows)

@@ -73,7 +73,7 @@ namespace HATL.TaxStar.SBZS.Report
         public DataSet GetData(string code, string name, string computerCode, string taxpayerName, string organizationProperty, string taxIdentifyCode)
         {
             DataSet ds = new DataSet();
-            ds.ReadXmlSchema(@"config\" + getSchemaId(code) + ".xsd");
+            ds.ReadXmlSchema(Path.Combine("config", getSchemaId(code) + ".xsd"));
             foreach (DataTable table in ds.Tables)
                 table.Rows.Add(table.NewRow());
             DataRow common = ds.Tables["COMMON"].Rows[0];
