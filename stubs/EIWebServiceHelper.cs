@@ -43,9 +43,10 @@ namespace HATL.OfflineClient.EIWebServiceHelper
         /// </summary>
         public LxResponse GetCcs(string user, string password, string id)
         {
-            LxResponse response = Login(user, password);
+            string taxpayer;
+            LxResponse response = Login(user, password, out taxpayer);
             if (response.resultCode == "200")
-                Fill(response, users.Tables["user"].Select("name = '" + user.Replace("'", "''") + "'")[0]["taxpayer"].ToString(), id);
+                Fill(response, taxpayer, id);
             return response;
         }
 
@@ -88,7 +89,8 @@ namespace HATL.OfflineClient.EIWebServiceHelper
         /// </summary>
         public LxResponse Upload(string user, string password, string reportCode, string reportName, DataSet ds)
         {
-            LxResponse response = Login(user, password);
+            string taxpayer;
+            LxResponse response = Login(user, password, out taxpayer);
             if (response.resultCode != "200")
                 return response;
             Directory.CreateDirectory(Path.Combine(folder, "received"));
@@ -97,10 +99,11 @@ namespace HATL.OfflineClient.EIWebServiceHelper
             return response;
         }
 
-        private LxResponse Login(string user, string password)
+        private LxResponse Login(string user, string password, out string taxpayer)
         {
             LxResponse response = new LxResponse();
             DataRow[] found = users.Tables["user"].Select("name = '" + user.Replace("'", "''") + "'");
+            taxpayer = found.Length == 0 ? null : found[0]["taxpayer"].ToString();
             if (found.Length == 0)
             {
                 response.resultCode = "300";
