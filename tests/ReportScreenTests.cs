@@ -70,6 +70,13 @@ namespace ETaxStarTaxGold3Client.Tests
                 Assert.Empty(Items(screen, "cobModify"));
                 Assert.False(Ui.Get<Control>(screen, "btnModify").Enabled);
                 Assert.False(Ui.Get<Control>(screen, "button1").Enabled);
+                Add(ui, screen, "33G3", "2024");
+
+                screen = Screen();
+                Assert.Equal(new[] { "扣缴个人所得税报告表" }, Items(screen, "cobModify"));
+                Assert.Single(Ui.Get<ListView>(screen, "listView1").Items);
+                Assert.True(Ui.Get<Control>(screen, "button1").Enabled);
+                Assert.True(Ui.Get<Control>(screen, "btnPrint").Visible);
                 Assert.Empty(ui.Messages);
             });
         }

@@ -1,3 +1,4 @@
+using System;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
@@ -85,6 +86,23 @@ namespace HATL.TaxStar.Control.UIControls
         {
             get { return SelectedValue; }
             set { SelectedValue = value; }
+        }
+
+        /// <summary>
+        /// While a data source is bound but its ValueMember is not set yet, the selection has no
+        /// value: the change is raised once ValueMember is set.
+        /// </summary>
+        protected override void OnSelectedIndexChanged(EventArgs e)
+        {
+            if (DataSource == null || ValueMember != "")
+                base.OnSelectedIndexChanged(e);
+        }
+
+        protected override void OnValueMemberChanged(EventArgs e)
+        {
+            base.OnValueMemberChanged(e);
+            if (SelectedIndex >= 0)
+                base.OnSelectedIndexChanged(e);
         }
 
         protected override void OnDrawItem(DrawItemEventArgs e)
