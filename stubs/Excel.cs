@@ -62,12 +62,12 @@ namespace Microsoft.Office.Interop.Excel
 
     public class Workbook
     {
-        private readonly IWorkbook book;
+        internal readonly IWorkbook Book;
 
         internal Workbook(IWorkbook book)
         {
-            this.book = book;
-            Worksheets = new Sheets(this, book);
+            Book = book;
+            Worksheets = new Sheets(this);
         }
 
         public Sheets Worksheets { get; private set; }
@@ -82,29 +82,27 @@ namespace Microsoft.Office.Interop.Excel
         public void SaveCopyAs(string fileName)
         {
             using (FileStream file = File.Create(fileName))
-                book.Write(file, true);
+                Book.Write(file, true);
         }
     }
 
     public class Sheets
     {
         private readonly Workbook workbook;
-        private readonly IWorkbook book;
 
-        internal Sheets(Workbook workbook, IWorkbook book)
+        internal Sheets(Workbook workbook)
         {
             this.workbook = workbook;
-            this.book = book;
         }
 
         public object this[int index]
         {
-            get { return new Worksheet(workbook, book.GetSheetAt(index - 1)); }
+            get { return new Worksheet(workbook, workbook.Book.GetSheetAt(index - 1)); }
         }
 
         public int Count
         {
-            get { return book.NumberOfSheets; }
+            get { return workbook.Book.NumberOfSheets; }
         }
     }
 
