@@ -67,6 +67,8 @@ namespace ETaxStarTaxGold3Client
         private void mnuRequest_Click(object sender, EventArgs e)
         {
             new frmRequest().ShowDialog(this);
+            // frmRequest's 关闭 disposes it, and then Mono leaves its owner disabled.
+            Enabled = true;
         }
     }
 }

@@ -10,7 +10,8 @@ namespace ETaxStarTaxGold3Client.Tests
     public class DataSyncTests
     {
         /// <summary>
-        /// Opens 数据同步 from the main window and hands the dialog to sync.
+        /// Opens 数据同步 from the main window, hands the dialog to sync and closes it with 关闭;
+        /// the main window is usable again.
         /// </summary>
         private static void Sync(Ui ui, Action<frmRequest> sync)
         {
@@ -21,11 +22,12 @@ namespace ETaxStarTaxGold3Client.Tests
                 if (!(form is frmRequest))
                     return false;
                 sync((frmRequest)form);
-                form.Close();
+                Ui.Get<Button>(form, "btnCancel").PerformClick();
                 return true;
             });
             Ui.Click(main, "mnuRequest_Click");
             Assert.Equal(0, ui.Pending);
+            Assert.True(main.Enabled);
         }
 
         private static void Request(frmRequest form, string user, string password, params string[] boxes)
