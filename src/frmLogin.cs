@@ -47,11 +47,13 @@ namespace ETaxStarTaxGold3Client
             this.txtpwd.Size = new System.Drawing.Size(160, 21);
             this.btnOK.Location = new System.Drawing.Point(90, 90);
             this.btnOK.Name = "btnOK";
+            this.btnOK.Size = new System.Drawing.Size(75, 27);
             this.btnOK.Text = "登录";
             this.btnOK.Click += new System.EventHandler(this.btnOK_Click);
             this.btnCancel.DialogResult = System.Windows.Forms.DialogResult.Cancel;
             this.btnCancel.Location = new System.Drawing.Point(175, 90);
             this.btnCancel.Name = "btnCancel";
+            this.btnCancel.Size = new System.Drawing.Size(75, 27);
             this.btnCancel.Text = "退出";
             this.AcceptButton = this.btnOK;
             this.CancelButton = this.btnCancel;

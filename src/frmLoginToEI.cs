@@ -50,11 +50,13 @@ namespace ETaxStarTaxGold3Client
             this.txtpwd.Size = new System.Drawing.Size(160, 21);
             this.btnOK.Location = new System.Drawing.Point(90, 90);
             this.btnOK.Name = "btnOK";
+            this.btnOK.Size = new System.Drawing.Size(75, 27);
             this.btnOK.Text = "确定";
             this.btnOK.Click += new System.EventHandler(this.btnOK_Click);
             this.btnCancel.DialogResult = System.Windows.Forms.DialogResult.Cancel;
             this.btnCancel.Location = new System.Drawing.Point(175, 90);
             this.btnCancel.Name = "btnCancel";
+            this.btnCancel.Size = new System.Drawing.Size(75, 27);
             this.btnCancel.Text = "取消";
             this.AcceptButton = this.btnOK;
             this.CancelButton = this.btnCancel;

@@ -45,6 +45,7 @@ namespace ETaxStarTaxGold3Client.DataHelper
                 Button save = new Button();
                 save.Text = "保存";
                 save.Dock = DockStyle.Bottom;
+                save.Height = 27;
                 save.Click += delegate
                 {
                     foreach (TabPage page in tables.TabPages)
