@@ -33,13 +33,22 @@ namespace ETaxStarTaxGold3Client
                 }
                 else
                 {
-                    //启动时将注册表写入可执行程序的路径
-                    RegistryKey users = Registry.Users;
-                    users.CreateSubKey(@".DEFAULT\Software\Log");
-                    RegistryKey log = users.OpenSubKey(@".DEFAULT\Software\Log", true);
-                    Assembly asm = Assembly.GetEntryAssembly();
-                    string location = asm.Location;
-                    log.SetValue("xxcj", location);
+                    //启动时将注册表写入可执行程序的路径；无权写入时照常登录
+                    try
+                    {
+                        RegistryKey users = Registry.Users;
+                        users.CreateSubKey(@".DEFAULT\Software\Log");
+                        RegistryKey log = users.OpenSubKey(@".DEFAULT\Software\Log", true);
+                        Assembly asm = Assembly.GetEntryAssembly();
+                        string location = asm.Location;
+                        log.SetValue("xxcj", location);
+                    }
+                    catch (UnauthorizedAccessException)
+                    {
+                    }
+                    catch (System.Security.SecurityException)
+                    {
+                    }
                     if (new frmLogin().ShowDialog() == DialogResult.OK)
                     {
                         Application.Run(new frmMain());
@@ -52,6 +61,7 @@ namespace ETaxStarTaxGold3Client
             }
             catch (Exception ex)
             {
+                MessageBox.Show(ex.Message);
             }
             
         }
