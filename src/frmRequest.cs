@@ -528,8 +528,8 @@ namespace ETaxStarTaxGold3Client
             Sender sender = new Sender();
             EIWebService.LxResponse resp = sender.GetCcs(username,password, Url, ID);
 
-            // Only "200" is treated as success. 300, 500 and 600 throw. Any other code falls
-            // through and returns "" without writing anything.
+            // Only "200" is treated as success. 300, 500 and 600 throw their own text, and any
+            // other code throws the code itself.
             if (resp.resultCode == "200")//无异常
             {
 
@@ -543,10 +543,11 @@ namespace ETaxStarTaxGold3Client
                 if (ID != "09")
                 {
                     ds = ConvertXMLToDataSet(resp.responseXml, ref message);
+                    // ds is null when the response has no body element: the return code and text
+                    // that ConvertXMLToDataSet put in message are then shown as the failure.
+                    if (ds == null)
+                        throw new Exception(message);
                 }
-                // ds is null if the response has no body element, and then Tables throws here. The
-                // message filled in by ConvertXMLToDataSet is not checked before the tables are
-                // read.
                 if (ID == "03")//城镇土地是否推送
                 {
                     biaozhi = "CZTD";
@@ -668,48 +669,48 @@ namespace ETaxStarTaxGold3Client
                 }
                 else if (ID == "09")//土地增值税二是否推送
                 {
-                    // When no '|' is present, nothing is parsed or written and "" is returned.
-                    if (resp.responseXml.Contains("|"))
+                    // A response without '|' is one document.
+                    id = resp.responseXml.Split('|');
+                    foreach(string a in id)
                     {
-                        id = resp.responseXml.Split('|');
-                        foreach(string a in id)
+                        message = "";
+                        // Each part may hold the property grid, the land-use grid, or both.
+                        // They go to CJJZ.xml and CZTD.xml, the same files that IDs 04 and 03
+                        // write.
+                        ds = ConvertXMLToDataSet(a, ref message);
+                        // A part without a body element holds no grid; the other parts are still read.
+                        if (ds == null)
+                            continue;
+                        if (ds.Tables.Contains("cjjzfcsmxbGridlb"))
                         {
-                            message = "";
-                            // Each part may hold the property grid, the land-use grid, or both.
-                            // They go to CJJZ.xml and CZTD.xml, the same files that IDs 04 and 03
-                            // write.
-                            ds = ConvertXMLToDataSet(a, ref message);
-                            if (ds.Tables.Contains("cjjzfcsmxbGridlb"))
+                            
+                            dt = ds.Tables["cjjzfcsmxbGridlb"].Copy();
+                            biaozhi = "CJJZ";
+                            dt.TableName = biaozhi;
+                            dt.Columns.Add("MC", typeof(string));
+                            foreach (DataRow rowdr in dt.Rows)
                             {
-                                
-                                dt = ds.Tables["cjjzfcsmxbGridlb"].Copy();
-                                biaozhi = "CJJZ";
-                                dt.TableName = biaozhi;
-                                dt.Columns.Add("MC", typeof(string));
-                                foreach (DataRow rowdr in dt.Rows)
-                                {
-                                    rowdr["MC"] = rowdr["fybh"].ToString();
-                                }
-                                dt.WriteXml("Config//" + dt.TableName + ".xml");
-                                idStr = "土地增值税纳税申报表(二)\r\n";
+                                rowdr["MC"] = rowdr["fybh"].ToString();
                             }
-                            if (ds.Tables.Contains("cztdsyssymxbGridlb"))
-                            {
-                                dt = ds.Tables["cztdsyssymxbGridlb"].Copy();
-                                biaozhi = "CZTD";
-                                dt.TableName = biaozhi;
-                                dt.Columns.Add("MC", typeof(string));
-                                foreach (DataRow rowdr in dt.Rows)
-                                {
-                                    rowdr["MC"] = rowdr["tdsybh"].ToString();
-                                }
-                                dt.WriteXml("Config//" + dt.TableName + ".xml");
-                                // idStr is overwritten rather than appended, so ID 09 yields at
-                                // most one line however many parts were written.
-                                idStr = "土地增值税纳税申报表(二)\r\n";
-                            }
-
+                            dt.WriteXml("Config//" + dt.TableName + ".xml");
+                            idStr = "土地增值税纳税申报表(二)\r\n";
                         }
+                        if (ds.Tables.Contains("cztdsyssymxbGridlb"))
+                        {
+                            dt = ds.Tables["cztdsyssymxbGridlb"].Copy();
+                            biaozhi = "CZTD";
+                            dt.TableName = biaozhi;
+                            dt.Columns.Add("MC", typeof(string));
+                            foreach (DataRow rowdr in dt.Rows)
+                            {
+                                rowdr["MC"] = rowdr["tdsybh"].ToString();
+                            }
+                            dt.WriteXml("Config//" + dt.TableName + ".xml");
+                            // idStr is overwritten rather than appended, so ID 09 yields at
+                            // most one line however many parts were written.
+                            idStr = "土地增值税纳税申报表(二)\r\n";
+                        }
+
                     }
                 }
             }
@@ -726,6 +727,10 @@ namespace ETaxStarTaxGold3Client
                 else if (resp.resultCode == "600")
                 {
                     throw new Exception("系统异常");
+                }
+                else
+                {
+                    throw new Exception(resp.resultCode);
                 }
             }
             return idStr;
@@ -853,6 +858,8 @@ namespace ETaxStarTaxGold3Client
                 if (ID != "09")
                 {
                     ds = ConvertXMLToDataSet(resp.responseXml, ref message);
+                    if (ds == null)
+                        throw new Exception(message);
                 }
                 if (ID == "03")//城镇土地是否推送
                 {
@@ -968,42 +975,41 @@ namespace ETaxStarTaxGold3Client
                 }
                 else if (ID == "09")//土地增值税二是否推送
                 {
-                    if (resp.responseXml.Contains("|"))
+                    id = resp.responseXml.Split('|');
+                    foreach(string a in id)
                     {
-                        id = resp.responseXml.Split('|');
-                        foreach(string a in id)
+                        message = "";
+                        ds = ConvertXMLToDataSet(a, ref message);
+                        if (ds == null)
+                            continue;
+                        if (ds.Tables.Contains("cjjzfcsmxbGridlb"))
                         {
-                            message = "";
-                            ds = ConvertXMLToDataSet(a, ref message);
-                            if (ds.Tables.Contains("cjjzfcsmxbGridlb"))
+                            
+                            dt = ds.Tables["cjjzfcsmxbGridlb"].Copy();
+                            biaozhi = "CJJZ";
+                            dt.TableName = biaozhi;
+                            dt.Columns.Add("MC", typeof(string));
+                            foreach (DataRow rowdr in dt.Rows)
                             {
-                                
-                                dt = ds.Tables["cjjzfcsmxbGridlb"].Copy();
-                                biaozhi = "CJJZ";
-                                dt.TableName = biaozhi;
-                                dt.Columns.Add("MC", typeof(string));
-                                foreach (DataRow rowdr in dt.Rows)
-                                {
-                                    rowdr["MC"] = rowdr["fybh"].ToString();
-                                }
-                                dt.WriteXml("Config//" + dt.TableName + ".xml");
-                                idStr = "土地增值税纳税申报表(二)\r\n";
+                                rowdr["MC"] = rowdr["fybh"].ToString();
                             }
-                            if (ds.Tables.Contains("cztdsyssymxbGridlb"))
-                            {
-                                dt = ds.Tables["cztdsyssymxbGridlb"].Copy();
-                                biaozhi = "CZTD";
-                                dt.TableName = biaozhi;
-                                dt.Columns.Add("MC", typeof(string));
-                                foreach (DataRow rowdr in dt.Rows)
-                                {
-                                    rowdr["MC"] = rowdr["tdsybh"].ToString();
-                                }
-                                dt.WriteXml("Config//" + dt.TableName + ".xml");
-                                idStr = "土地增值税纳税申报表(二)\r\n";
-                            }
-
+                            dt.WriteXml("Config//" + dt.TableName + ".xml");
+                            idStr = "土地增值税纳税申报表(二)\r\n";
                         }
+                        if (ds.Tables.Contains("cztdsyssymxbGridlb"))
+                        {
+                            dt = ds.Tables["cztdsyssymxbGridlb"].Copy();
+                            biaozhi = "CZTD";
+                            dt.TableName = biaozhi;
+                            dt.Columns.Add("MC", typeof(string));
+                            foreach (DataRow rowdr in dt.Rows)
+                            {
+                                rowdr["MC"] = rowdr["tdsybh"].ToString();
+                            }
+                            dt.WriteXml("Config//" + dt.TableName + ".xml");
+                            idStr = "土地增值税纳税申报表(二)\r\n";
+                        }
+
                     }
                 }
             }

@@ -158,28 +158,36 @@ namespace HATL.OfflineClient.EIWebServiceHelper
 
         /// <summary>
         /// The service's document: head, whose sixth child holds the return code, and body, whose
-        /// first child holds the grid's document as text. A taxpayer without the grid gets an
-        /// empty document.
+        /// first child holds the grid's document as text. A taxpayer without the grid gets return
+        /// code 1, the reason in head's rtn_msg, and no body.
         /// </summary>
         private static string Document(string gridFile)
         {
-            XmlDocument grid = new XmlDocument();
-            if (File.Exists(gridFile))
-                grid.Load(gridFile);
-            else
-                grid.LoadXml("<taxML/>");
+            bool found = File.Exists(gridFile);
             XmlDocument doc = new XmlDocument();
             XmlElement service = doc.CreateElement("service");
             XmlElement head = doc.CreateElement("head");
             foreach (string name in new string[] { "tran_id", "channel_id", "tran_seq", "tran_date", "tran_time" })
                 head.AppendChild(doc.CreateElement(name));
             XmlElement rtnCode = doc.CreateElement("rtn_code");
-            rtnCode.AppendChild(doc.CreateElement("code")).InnerText = "0";
+            rtnCode.AppendChild(doc.CreateElement("code")).InnerText = found ? "0" : "1";
             head.AppendChild(rtnCode);
-            XmlElement body = doc.CreateElement("body");
-            body.AppendChild(doc.CreateElement("taxML")).AppendChild(doc.CreateCDataSection(grid.DocumentElement.OuterXml));
             service.AppendChild(head);
-            service.AppendChild(body);
+            if (found)
+            {
+                XmlDocument grid = new XmlDocument();
+                grid.Load(gridFile);
+                XmlElement body = doc.CreateElement("body");
+                body.AppendChild(doc.CreateElement("taxML")).AppendChild(doc.CreateCDataSection(grid.DocumentElement.OuterXml));
+                service.AppendChild(body);
+            }
+            else
+            {
+                XmlElement rtnMsg = doc.CreateElement("rtn_msg");
+                foreach (string text in new string[] { "1", "查询失败", "无此税源信息" })
+                    rtnMsg.AppendChild(doc.CreateElement("item")).InnerText = text;
+                head.AppendChild(rtnMsg);
+            }
             doc.AppendChild(service);
             return doc.OuterXml;
         }

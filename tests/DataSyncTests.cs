@@ -84,6 +84,8 @@ namespace ETaxStarTaxGold3Client.Tests
                     Request(form, "test", " ", "chkcztd");
                     Request(form, "nobody", "123456", "chkcztd");
                     Request(form, "test", "wrong", "chkcztd");
+                    File.Delete(Path.Combine("EIService", "130100000000001", "jzyxxGridlb.xml"));
+                    Request(form, "test", "123456", "chkjzy");
                     File.WriteAllText(Path.Combine("EIService", "130100000000001", "cztdsyssymxbGridlb.xml"), "<broken>");
                     Request(form, "test", "123456", "chkcztd");
                     Directory.Move("EIService", "EIService.off");
@@ -93,6 +95,7 @@ namespace ETaxStarTaxGold3Client.Tests
                 {
                     "请选择一张申报表!", "请输入用户名！", "请输入密码！",
                     "同步失败2，原因为：用户不存在\r\n", "同步失败2，原因为：用户名或密码错误\r\n",
+                    "同步失败2，原因为：1|查询失败|无此税源信息\r\n",
                     "同步失败2，原因为：系统异常\r\n", "同步失败1，原因为：无法连接服务EIService\r\n",
                 }, ui.Messages);
                 Assert.False(File.Exists(Path.Combine("config", "CZTD.xml")));
