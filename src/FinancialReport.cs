@@ -127,7 +127,7 @@ namespace ETaxStarTaxGold3Client
                 {
                     this.btnPrint.Visible = false;
                 }
-                if (reportCodeConfiguration.GetZldm(reportConfiguration)[0].StartsWith("3"))
+                else if (reportCodeConfiguration.GetZldm(reportConfiguration)[0].StartsWith("3"))
                 {
                     this.btnPrint.Text = "导出excel(&P)";
                 }
@@ -518,54 +518,63 @@ namespace ETaxStarTaxGold3Client
             }
 
             // All checked reports must pass the filing-year rules before the save dialog opens.
-            // The first failure shows a message and nothing is exported. Tables["common"] finds
-            // the "COMMON" table because DataSet table lookup falls back to a case-insensitive
-            // match.
-            for (int i = 0; i < listView1.CheckedItems.Count; i++)
+            // The first failure shows a message and nothing is exported; a report that cannot be
+            // read, or an ND that is not a number, shows 导出失败 with the reason. Tables["common"]
+            // finds the "COMMON" table because DataSet table lookup falls back to a
+            // case-insensitive match.
+            try
             {
-                var ds = HATL.Common.DataTransformer.Compresser.DecompressFileToDataSet(listView1.CheckedItems[i].Tag.ToString());
-                string zlzjzldm = ds.Tables["COMMON"].Rows[0]["ZLZJZL_DM"].ToString();
-
-                if (isFinaReportOldYearCodes(zlzjzldm))
+                for (int i = 0; i < listView1.CheckedItems.Count; i++)
                 {
-                    // Old annual codes accept ND up to 2012 only, so ND 2013 is rejected.
-                    if (!(Convert.ToInt16(ds.Tables["common"].Rows[0]["ND"].ToString()) < 2013))
+                    var ds = HATL.Common.DataTransformer.Compresser.DecompressFileToDataSet(listView1.CheckedItems[i].Tag.ToString());
+                    string zlzjzldm = ds.Tables["COMMON"].Rows[0]["ZLZJZL_DM"].ToString();
+
+                    if (isFinaReportOldYearCodes(zlzjzldm))
                     {
-                        new HATL.TaxStar.Control.Common.DefaultShowMessage().Show("旧版年度财务报表只能申报2012及以前年度，填写2013年度及以后的请使用新版的财务报表");
-                        return;
+                        // Old annual codes accept ND up to 2012 only, so ND 2013 is rejected.
+                        if (!(Convert.ToInt16(ds.Tables["common"].Rows[0]["ND"].ToString()) < 2013))
+                        {
+                            new HATL.TaxStar.Control.Common.DefaultShowMessage().Show("旧版年度财务报表只能申报2012及以前年度，填写2013年度及以后的请使用新版的财务报表");
+                            return;
+                        }
+                    }
+
+                    if (isFinaReportOldJdCodes(zlzjzldm))
+                    {
+                        // Old quarterly codes accept ND up to 2013 only.
+                        if (!(Convert.ToInt16(ds.Tables["common"].Rows[0]["ND"].ToString()) < 2014))
+                        {
+                            new HATL.TaxStar.Control.Common.DefaultShowMessage().Show("旧版季度财务报表只能申报2013及以前年度，填写2014年度及以后的请使用新版的财务报表");
+                            return;
+                        }
+                    }
+
+
+                    if (HaveYearStartTableNew(zlzjzldm))
+                    {
+                        // New annual codes need ND 2013 or later.
+                        if (Convert.ToInt16(ds.Tables["common"].Rows[0]["ND"].ToString()) < 2013)
+                        {
+                            new HATL.TaxStar.Control.Common.DefaultShowMessage().Show("新版财务报表只能申报大于等于2013年度，填写以前年度财务报表的请使用旧版的财务报表");
+                            return;
+                        }
+                    }
+
+                    if (IsQuarterReportNew(zlzjzldm))
+                    {
+                        // New quarterly codes need ND 2014 or later.
+                        if (Convert.ToInt16(ds.Tables["common"].Rows[0]["ND"].ToString()) < 2014)
+                        {
+                            new HATL.TaxStar.Control.Common.DefaultShowMessage().Show("新版财务报表季报只能申报大于等于2014年度，填写以前季度财务报表的请使用旧版的财务报表");
+                            return;
+                        }
                     }
                 }
-
-                if (isFinaReportOldJdCodes(zlzjzldm))
-                {
-                    // Old quarterly codes accept ND up to 2013 only.
-                    if (!(Convert.ToInt16(ds.Tables["common"].Rows[0]["ND"].ToString()) < 2014))
-                    {
-                        new HATL.TaxStar.Control.Common.DefaultShowMessage().Show("旧版季度财务报表只能申报2013及以前年度，填写2014年度及以后的请使用新版的财务报表");
-                        return;
-                    }
-                }
-
-
-                if (HaveYearStartTableNew(zlzjzldm))
-                {
-                    // New annual codes need ND 2013 or later.
-                    if (Convert.ToInt16(ds.Tables["common"].Rows[0]["ND"].ToString()) < 2013)
-                    {
-                        new HATL.TaxStar.Control.Common.DefaultShowMessage().Show("新版财务报表只能申报大于等于2013年度，填写以前年度财务报表的请使用旧版的财务报表");
-                        return;
-                    }
-                }
-
-                if (IsQuarterReportNew(zlzjzldm))
-                {
-                    // New quarterly codes need ND 2014 or later.
-                    if (Convert.ToInt16(ds.Tables["common"].Rows[0]["ND"].ToString()) < 2014)
-                    {
-                        new HATL.TaxStar.Control.Common.DefaultShowMessage().Show("新版财务报表季报只能申报大于等于2014年度，填写以前季度财务报表的请使用旧版的财务报表");
-                        return;
-                    }
-                }
+            }
+            catch (Exception ex)
+            {
+                new HATL.TaxStar.Control.Common.DefaultShowMessage().Show("导出失败" + ex.Message);
+                return;
             }
 
             // The save dialog can change the process working directory. It is set back after the
@@ -577,7 +586,7 @@ namespace ETaxStarTaxGold3Client
                 SaveFileDialog fd = new SaveFileDialog();
                 fd.AddExtension = true;
                 fd.DefaultExt = "fr";
-                fd.Filter = "导出报表文件(*.fr)|所有文件(*.*)";
+                fd.Filter = "导出报表文件(*.fr)|*.fr|所有文件(*.*)|*.*";
                 if (fd.ShowDialog() == DialogResult.OK)
                 {
                     System.Data.DataSet dstotal = new System.Data.DataSet();

@@ -79,6 +79,8 @@ namespace ETaxStarTaxGold3Client
                 }
                 finally
                 {
+                    if (sr != null)
+                        sr.Close();
                     if (sw != null)
                         sw.Close();
                 }
