@@ -363,7 +363,7 @@ namespace ETaxStarTaxGold3Client
                     c.Dispose();
                 }
                 // This runs only when Login did not throw, since the catch returns.
-                ExceteWithCA(cert, signList[1].ToString(),signList[2].ToString(), caType);
+                ExecuteWithCA(cert, signList[1].ToString(),signList[2].ToString(), caType);
            }
             else if (chkHBCA.Checked)
        
@@ -427,7 +427,7 @@ namespace ETaxStarTaxGold3Client
                         this.axHebcaSignCtrl1.Dispose();
                 }
                 // For Hebei, the locally generated random text is sent with the signature over it.
-                ExceteWithCA(cert, randomString,signature, caType);
+                ExecuteWithCA(cert, randomString,signature, caType);
             }
             else
             {
@@ -443,7 +443,7 @@ namespace ETaxStarTaxGold3Client
                     MessageBox.Show("请输入密码！", "错误");
                 }
                 else
-                    ExceteWithOutCA();
+                    ExecuteWithoutCA();
             }
 
         }
@@ -524,7 +524,7 @@ namespace ETaxStarTaxGold3Client
             DataSet ds = null;
             string idStr = "";
             DataTable dt;
-            string[] id;
+            string[] documents;
             Sender sender = new Sender();
             EIWebService.LxResponse resp = sender.GetCcs(username,password, Url, ID);
 
@@ -670,14 +670,14 @@ namespace ETaxStarTaxGold3Client
                 else if (ID == "09")//土地增值税二是否推送
                 {
                     // A response without '|' is one document.
-                    id = resp.responseXml.Split('|');
-                    foreach(string a in id)
+                    documents = resp.responseXml.Split('|');
+                    foreach(string document in documents)
                     {
                         message = "";
                         // Each part may hold the property grid, the land-use grid, or both.
                         // They go to CJJZ.xml and CZTD.xml, the same files that IDs 04 and 03
                         // write.
-                        ds = ConvertXMLToDataSet(a, ref message);
+                        ds = ConvertXMLToDataSet(document, ref message);
                         // A part without a body element holds no grid; the other parts are still read.
                         if (ds == null)
                             continue;
@@ -843,7 +843,7 @@ namespace ETaxStarTaxGold3Client
             DataSet ds = null;
             string idStr = "";
             DataTable dt;
-            string[] id;
+            string[] documents;
             Sender sender = new Sender();
             EIWebService.LxResponse resp = sender.GetCcsWithCA(cert, randomString, signature, Url, ID, caType);
 
@@ -975,11 +975,11 @@ namespace ETaxStarTaxGold3Client
                 }
                 else if (ID == "09")//土地增值税二是否推送
                 {
-                    id = resp.responseXml.Split('|');
-                    foreach(string a in id)
+                    documents = resp.responseXml.Split('|');
+                    foreach(string document in documents)
                     {
                         message = "";
-                        ds = ConvertXMLToDataSet(a, ref message);
+                        ds = ConvertXMLToDataSet(document, ref message);
                         if (ds == null)
                             continue;
                         if (ds.Tables.Contains("cjjzfcsmxbGridlb"))
@@ -1027,7 +1027,7 @@ namespace ETaxStarTaxGold3Client
         /// cjjz, ccs_cb, ccs_cl, cztd. Reordering those Add calls changes the request order and
         /// which file is written last.
         /// </summary>
-        public void ExceteWithCA(String cert, String randomString, String signature,String caType)
+        public void ExecuteWithCA(String cert, String randomString, String signature,String caType)
         {
             string idStr = "";
             isresult = false;
@@ -1097,7 +1097,7 @@ namespace ETaxStarTaxGold3Client
                 }
                 else
                 {
-                    // Unlike ExceteWithOutCA, the success text here leaves out the list of table
+                    // Unlike ExecuteWithoutCA, the success text here leaves out the list of table
                     // names collected in idStr.
                     message = "同步成功！";
                 }
@@ -1114,10 +1114,10 @@ namespace ETaxStarTaxGold3Client
             s.Show(message);
         }
         /// <summary>
-        /// Does the same as ExceteWithCA, but logs in with the trimmed user name and password.
+        /// Does the same as ExecuteWithCA, but logs in with the trimmed user name and password.
         /// Those are re-read from the text boxes for every table.
         /// </summary>
-        private void ExceteWithOutCA()
+        private void ExecuteWithoutCA()
         {
             string idStr = "";
             isresult = false;
