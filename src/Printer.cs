@@ -207,7 +207,7 @@ namespace ETaxStarTaxGold3Client
                 if (sheets.Count > 7)
                 {
                     sheet = sheets[8] as Excel.Worksheet;
-                    BuildExcelRowFilerConfigItem(sheet, cfg);
+                    BuildExcelRowFilterConfigItem(sheet, cfg);
                 }
 
                 sheet = sheets[1] as Excel.Worksheet;
@@ -219,12 +219,12 @@ namespace ETaxStarTaxGold3Client
                 }
 
                 //处理一行或多行的数据
-                if (cfg.MutiRowItems.Count > 0)
+                if (cfg.MultiRowItems.Count > 0)
                 {
                     DataView dv;
                     if (cfg.RowFilterItems.Count > 0)
                     {
-                        dv = ds.Tables[cfg.MutiRowItems[0].TableName].DefaultView;
+                        dv = ds.Tables[cfg.MultiRowItems[0].TableName].DefaultView;
                         for (int k = 0; k < cfg.RowFilterItems.Count; k++)
                         {
                             dv.RowFilter = cfg.RowFilterItems[k].RowFilter;
@@ -235,10 +235,10 @@ namespace ETaxStarTaxGold3Client
                                     rowCount = dv.Count;
                                 for (int i = 0; i < rowCount; i++)
                                 {
-                                    for (int j = 0; j < cfg.MutiRowItems.Count; j++)
+                                    for (int j = 0; j < cfg.MultiRowItems.Count; j++)
                                     {
-                                        range = sheet.get_Range(cfg.MutiRowItems[j].Range + (i + cfg.RowFilterItems[k].From).ToString());
-                                        range.Value = dv[i][cfg.MutiRowItems[j].ColumnName].ToString();
+                                        range = sheet.get_Range(cfg.MultiRowItems[j].Range + (i + cfg.RowFilterItems[k].From).ToString());
+                                        range.Value = dv[i][cfg.MultiRowItems[j].ColumnName].ToString();
                                     }
                                 }
                             }
@@ -248,36 +248,36 @@ namespace ETaxStarTaxGold3Client
                     else
                     {
                         int addRowNumber = 0;
-                        if (ds.Tables[cfg.MutiRowItems[0].TableName].Rows.Count > cfg.TotalRowCount)
+                        if (ds.Tables[cfg.MultiRowItems[0].TableName].Rows.Count > cfg.TotalRowCount)
                         {
-                            for (int i = 0; i < (ds.Tables[cfg.MutiRowItems[0].TableName].Rows.Count - cfg.TotalRowCount); i++)
+                            for (int i = 0; i < (ds.Tables[cfg.MultiRowItems[0].TableName].Rows.Count - cfg.TotalRowCount); i++)
                             {
                                 app.CutCopyMode = Excel.XlCutCopyMode.xlCopy;
                                 range = sheet.get_Range(cfg.From.ToString() + ":" + cfg.From.ToString());
                                 range.Copy();
                                 range.Insert(Excel.XlInsertShiftDirection.xlShiftDown);
                             }
-                            addRowNumber = ds.Tables[cfg.MutiRowItems[0].TableName].Rows.Count - cfg.TotalRowCount;
+                            addRowNumber = ds.Tables[cfg.MultiRowItems[0].TableName].Rows.Count - cfg.TotalRowCount;
                         }
-                        for (int k = 0; k < cfg.MutiRowItems.Count; k++)
+                        for (int k = 0; k < cfg.MultiRowItems.Count; k++)
                         {
                             var sum = 0.00;
-                            for (int i = 0; i < ds.Tables[cfg.MutiRowItems[0].TableName].Rows.Count; i++)
+                            for (int i = 0; i < ds.Tables[cfg.MultiRowItems[0].TableName].Rows.Count; i++)
                             {
-                                range = sheet.get_Range(cfg.MutiRowItems[k].Range + (i + cfg.From).ToString());
-                                range.Value = ds.Tables[cfg.MutiRowItems[k].TableName].Rows[i][cfg.MutiRowItems[k].ColumnName].ToString();
-                                if (cfg.MutiRowItems[k].IsSum)
+                                range = sheet.get_Range(cfg.MultiRowItems[k].Range + (i + cfg.From).ToString());
+                                range.Value = ds.Tables[cfg.MultiRowItems[k].TableName].Rows[i][cfg.MultiRowItems[k].ColumnName].ToString();
+                                if (cfg.MultiRowItems[k].IsSum)
                                 {
-                                    sum += ValueConverter.ConvertToDouble(ds.Tables[cfg.MutiRowItems[k].TableName].Rows[i][cfg.MutiRowItems[k].ColumnName]);
+                                    sum += ValueConverter.ConvertToDouble(ds.Tables[cfg.MultiRowItems[k].TableName].Rows[i][cfg.MultiRowItems[k].ColumnName]);
                                 }
                             }
-                            if (cfg.MutiRowItems[k].IsSum)
+                            if (cfg.MultiRowItems[k].IsSum)
                             {
-                                if (cfg.MutiRowItems[k].SumResultRowNumber > cfg.To)
+                                if (cfg.MultiRowItems[k].SumResultRowNumber > cfg.To)
                                 {
-                                    cfg.MutiRowItems[k].SumResultRowNumber = cfg.MutiRowItems[k].SumResultRowNumber + addRowNumber;
+                                    cfg.MultiRowItems[k].SumResultRowNumber = cfg.MultiRowItems[k].SumResultRowNumber + addRowNumber;
                                 }
-                                range = sheet.get_Range(cfg.MutiRowItems[k].SumResultColumn + cfg.MutiRowItems[k].SumResultRowNumber.ToString());
+                                range = sheet.get_Range(cfg.MultiRowItems[k].SumResultColumn + cfg.MultiRowItems[k].SumResultRowNumber.ToString());
                                 range.Value = sum.ToString();
                             }
                         }
@@ -306,7 +306,7 @@ namespace ETaxStarTaxGold3Client
                     Marshal.ReleaseComObject(app);
                     GC.Collect();
                 }
-                catch (Exception exx)
+                catch (Exception)
                 {
                     ;
                 }
@@ -394,7 +394,7 @@ namespace ETaxStarTaxGold3Client
                 if (sheets.Count>7)
                 {
                     sheet = sheets[8] as Excel.Worksheet;
-                    BuildExcelRowFilerConfigItem(sheet, cfg);
+                    BuildExcelRowFilterConfigItem(sheet, cfg);
                 }
 
                 sheet = sheets[1] as Excel.Worksheet;
@@ -406,12 +406,12 @@ namespace ETaxStarTaxGold3Client
                 }
 
                 //处理一行或多行的数据
-                if (cfg.MutiRowItems.Count > 0)
+                if (cfg.MultiRowItems.Count > 0)
                 {
                     DataView dv;
                     if (cfg.RowFilterItems.Count > 0)
                     {
-                        dv = ds.Tables[cfg.MutiRowItems[0].TableName].DefaultView;
+                        dv = ds.Tables[cfg.MultiRowItems[0].TableName].DefaultView;
                         for (int k = 0; k < cfg.RowFilterItems.Count; k++)
                         {
                             dv.RowFilter = cfg.RowFilterItems[k].RowFilter;
@@ -422,10 +422,10 @@ namespace ETaxStarTaxGold3Client
                                     rowCount = dv.Count;
                                 for (int i = 0; i < rowCount; i++)
                                 {
-                                    for (int j = 0; j < cfg.MutiRowItems.Count; j++)
+                                    for (int j = 0; j < cfg.MultiRowItems.Count; j++)
                                     {
-                                        range = sheet.get_Range(cfg.MutiRowItems[j].Range + (i + cfg.RowFilterItems[k].From).ToString());
-                                        range.Value = dv[i][cfg.MutiRowItems[j].ColumnName].ToString();
+                                        range = sheet.get_Range(cfg.MultiRowItems[j].Range + (i + cfg.RowFilterItems[k].From).ToString());
+                                        range.Value = dv[i][cfg.MultiRowItems[j].ColumnName].ToString();
                                     }
                                 }
                             }
@@ -435,36 +435,36 @@ namespace ETaxStarTaxGold3Client
                     else
                     {
                         int addRowNumber = 0;
-                        if (ds.Tables[cfg.MutiRowItems[0].TableName].Rows.Count > cfg.TotalRowCount)
+                        if (ds.Tables[cfg.MultiRowItems[0].TableName].Rows.Count > cfg.TotalRowCount)
                         {
-                            for (int i = 0; i < (ds.Tables[cfg.MutiRowItems[0].TableName].Rows.Count - cfg.TotalRowCount); i++)
+                            for (int i = 0; i < (ds.Tables[cfg.MultiRowItems[0].TableName].Rows.Count - cfg.TotalRowCount); i++)
                             {
                                 app.CutCopyMode = Excel.XlCutCopyMode.xlCopy;
                                 range = sheet.get_Range(cfg.From.ToString() + ":" + cfg.From.ToString());
                                 range.Copy();
                                 range.Insert(Excel.XlInsertShiftDirection.xlShiftDown);
                             }
-                            addRowNumber = ds.Tables[cfg.MutiRowItems[0].TableName].Rows.Count - cfg.TotalRowCount;
+                            addRowNumber = ds.Tables[cfg.MultiRowItems[0].TableName].Rows.Count - cfg.TotalRowCount;
                         }
-                        for (int k = 0; k < cfg.MutiRowItems.Count; k++)
+                        for (int k = 0; k < cfg.MultiRowItems.Count; k++)
                         {
                             var sum = 0.00;
-                            for (int i = 0; i < ds.Tables[cfg.MutiRowItems[0].TableName].Rows.Count; i++)
+                            for (int i = 0; i < ds.Tables[cfg.MultiRowItems[0].TableName].Rows.Count; i++)
                             {
-                                range = sheet.get_Range(cfg.MutiRowItems[k].Range + (i + cfg.From).ToString());
-                                range.Value = ds.Tables[cfg.MutiRowItems[k].TableName].Rows[i][cfg.MutiRowItems[k].ColumnName].ToString();
-                                if (cfg.MutiRowItems[k].IsSum)
+                                range = sheet.get_Range(cfg.MultiRowItems[k].Range + (i + cfg.From).ToString());
+                                range.Value = ds.Tables[cfg.MultiRowItems[k].TableName].Rows[i][cfg.MultiRowItems[k].ColumnName].ToString();
+                                if (cfg.MultiRowItems[k].IsSum)
                                 {
-                                    sum += ValueConverter.ConvertToDouble(ds.Tables[cfg.MutiRowItems[k].TableName].Rows[i][cfg.MutiRowItems[k].ColumnName]);
+                                    sum += ValueConverter.ConvertToDouble(ds.Tables[cfg.MultiRowItems[k].TableName].Rows[i][cfg.MultiRowItems[k].ColumnName]);
                                 }
                             }
-                            if (cfg.MutiRowItems[k].IsSum)
+                            if (cfg.MultiRowItems[k].IsSum)
                             {
-                                if (cfg.MutiRowItems[k].SumResultRowNumber > cfg.To)
+                                if (cfg.MultiRowItems[k].SumResultRowNumber > cfg.To)
                                 {
-                                    cfg.MutiRowItems[k].SumResultRowNumber = cfg.MutiRowItems[k].SumResultRowNumber + addRowNumber;
+                                    cfg.MultiRowItems[k].SumResultRowNumber = cfg.MultiRowItems[k].SumResultRowNumber + addRowNumber;
                                 }
-                                range = sheet.get_Range(cfg.MutiRowItems[k].SumResultColumn + cfg.MutiRowItems[k].SumResultRowNumber.ToString());
+                                range = sheet.get_Range(cfg.MultiRowItems[k].SumResultColumn + cfg.MultiRowItems[k].SumResultRowNumber.ToString());
                                 range.Value = sum.ToString();
                             }
                         }
@@ -493,7 +493,7 @@ namespace ETaxStarTaxGold3Client
                     Marshal.ReleaseComObject(app);
                     GC.Collect();
                 }
-                catch (Exception exx)
+                catch (Exception)
                 {
                     ;
                 }
@@ -584,14 +584,14 @@ namespace ETaxStarTaxGold3Client
             public int To;
             public int TotalRowCount;
             public List<ExcelConfigItem> Items;
-            public List<ExcelConfigItem> MutiRowItems;
+            public List<ExcelConfigItem> MultiRowItems;
             public List<RowFilterConfigItem> RowFilterItems;
         }
 
         class ExcelConfigItem
         {
             public string Range;
-            public bool MutiRow;
+            public bool MultiRow;
             public string Format;
 
             public string TableName;
@@ -619,11 +619,11 @@ namespace ETaxStarTaxGold3Client
                 cfg.To = int.Parse(range.Value2.ToString());
                 cfg.TotalRowCount = cfg.To - cfg.From + 1;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
             cfg.Items = new List<ExcelConfigItem>();
-            cfg.MutiRowItems = new List<ExcelConfigItem>();
+            cfg.MultiRowItems = new List<ExcelConfigItem>();
             cfg.RowFilterItems = new List<RowFilterConfigItem>();
             return cfg;
         }
@@ -647,7 +647,7 @@ namespace ETaxStarTaxGold3Client
                 item.Range = range.Value2.ToString();
 
                 range = sheet.get_Range("D" + i.ToString(), Missing.Value);
-                item.MutiRow = (range.Value2.ToString() == "Y");
+                item.MultiRow = (range.Value2.ToString() == "Y");
 
                 range = sheet.get_Range("E" + i.ToString(), Missing.Value);
                 if (range.Value2 != null && !string.IsNullOrEmpty(range.Value2.ToString()))
@@ -668,9 +668,9 @@ namespace ETaxStarTaxGold3Client
                 }
 
 
-                if (item.MutiRow)
+                if (item.MultiRow)
                 {
-                    config.MutiRowItems.Add(item);
+                    config.MultiRowItems.Add(item);
                 }
                 else
                 {
@@ -679,7 +679,7 @@ namespace ETaxStarTaxGold3Client
             }
         }
 
-        private static void BuildExcelRowFilerConfigItem(Excel.Worksheet sheet, ExcelConfig config)
+        private static void BuildExcelRowFilterConfigItem(Excel.Worksheet sheet, ExcelConfig config)
         {
             Excel.Range range;
             for (int i = 2; i < 290; i++)
