@@ -72,7 +72,7 @@ namespace ETaxStarTaxGold3Client
         private HATL.TaxStar.Control.UIControls.Button btnSend;
         private HATL.TaxStar.Control.UIControls.Button button2;
 
-        frmLoginToEI frmLogin = new frmLoginToEI();
+        frmLoginToEI loginToEI = new frmLoginToEI();
 
         private ReportConfiguration reportConfiguration = null;
 
@@ -758,11 +758,11 @@ namespace ETaxStarTaxGold3Client
                 // The login form is kept across clicks. New data is handed over only when no
                 // upload exists yet or the last one has finished. During a running upload the
                 // dialog reopens with the data it already holds.
-                if (this.frmLogin.upLoader == null || this.frmLogin.upLoader.overFlag)
+                if (this.loginToEI.upLoader == null || this.loginToEI.upLoader.overFlag)
                 {
-                    this.frmLogin.sendGroupData = sendGroupData;
+                    this.loginToEI.sendGroupData = sendGroupData;
                 }
-                this.frmLogin.ShowDialog();
+                this.loginToEI.ShowDialog();
             }
             catch (Exception ex)
             {

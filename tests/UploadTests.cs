@@ -47,7 +47,7 @@ namespace ETaxStarTaxGold3Client.Tests
                 Assert.Contains("小企业会计准则财务报表（年报）：上传成功", ui.Messages[0]);
                 Assert.Contains("扣缴个人所得税报告表：上传成功", ui.Messages[0]);
                 Assert.Equal(new[] { "2761", "33G3" }, Received(ui).Select(f => Path.GetFileName(f).Substring(0, 4)).OrderBy(c => c));
-                Assert.True(Ui.Get<frmLoginToEI>(screen, "frmLogin").upLoader.overFlag);
+                Assert.True(Ui.Get<frmLoginToEI>(screen, "loginToEI").upLoader.overFlag);
 
                 File.WriteAllText("config/EI.config", "<EI><Url></Url></EI>");
                 Assert.False(Ui.Get<Control>(ReportScreenTests.Screen(), "btnSend").Visible);
