@@ -773,11 +773,10 @@ namespace ETaxStarTaxGold3Client
         //判断是否MIS软件产品
         private bool IsME()
         {
-            var MDstrs = this.mdstrs;
-            string[] arMDs = MDstrs.Split(new char[] { ',' });
+            string[] arMDs = this.mdstrs.Split(new char[] { ',' });
             foreach (string s in arMDs)
             {
-                if (System.IO.File.Exists(Application.StartupPath + @"\" + s.ToString().Trim()))
+                if (System.IO.File.Exists(Application.StartupPath + @"\" + s.Trim()))
                 {
                     return true;
                 }
@@ -797,7 +796,7 @@ namespace ETaxStarTaxGold3Client
             {
 
                 var ds = HATL.Common.DataTransformer.Compresser.DecompressFileToDataSet(listView1.CheckedItems[i].Tag.ToString());
-                sendGroupData[i] = new HATL.OfflineClient.EIWebServiceHelper.SendGroupData(ds.Tables["COMMON"].Rows[0]["ZLZJZL_DM"].ToString(), listView1.CheckedItems[i].Text.ToString(), ds);
+                sendGroupData[i] = new HATL.OfflineClient.EIWebServiceHelper.SendGroupData(ds.Tables["COMMON"].Rows[0]["ZLZJZL_DM"].ToString(), listView1.CheckedItems[i].Text, ds);
                 string zlzjzldm = ds.Tables["COMMON"].Rows[0]["ZLZJZL_DM"].ToString();
 
                 // This is the same once-per-batch rule as the export. A second copy of a "3…",

@@ -66,7 +66,7 @@ namespace ETaxStarTaxGold3Client
                         }
                         if (value.ToString() != "" && value is string)
                         {
-                            value = (value.ToString());
+                            value = value.ToString();
                         }
                         html = html.Replace(dt.Rows[i]["SJXMC"].ToString(), value.ToString());
                     }
