@@ -90,17 +90,34 @@ namespace ETaxStarTaxGold3Client.Tests
                 DataRow common = null;
                 ComboBoxNotInput cobAdd = Ui.Get<ComboBoxNotInput>(screen, "cobAdd");
                 cobAdd.SelectedValue = "33G3";
-                ui.Then(Edit("扣缴个人所得税报告表", tables =>
+                ui.Then(form =>
                 {
-                    common = tables.Single(t => t.TableName == "COMMON").Rows[0];
-                    common["ND"] = "2024";
-                }));
+                    // Types a name into the first row, then starts the new row with a second one.
+                    DataGridView grid = Ui.All<DataGridView>(form).SingleOrDefault(g => g.Name == "JS_SB_GS_KJGRSDSBGB_NEW_MX");
+                    if (grid == null)
+                        return false;
+                    ((TabControl)grid.Parent.Parent).SelectedTab = (TabPage)grid.Parent;
+                    foreach (string name in new[] { "Wang", "Li" })
+                    {
+                        grid.CurrentCell = grid.Rows[name == "Wang" ? 0 : grid.NewRowIndex].Cells["XM"];
+                        grid.BeginEdit(true);
+                        grid.EditingControl.Text = name;
+                        grid.EndEdit();
+                    }
+                    return Edit("扣缴个人所得税报告表", tables =>
+                    {
+                        common = tables.Single(t => t.TableName == "COMMON").Rows[0];
+                        common["ND"] = "2024";
+                    })(form);
+                });
                 Ui.Click(screen, "btnAdd_Click");
 
                 Assert.Equal("石家庄示例商贸有限公司", common["NSRMC"]);
                 Assert.Equal("130100000000001", common["NSRSBH"]);
                 string file = Directory.GetFiles("Report", "*.fr").Single();
-                Assert.Equal("2024", HATL.Common.DataTransformer.Compresser.DecompressFileToDataSet(file).Tables["COMMON"].Rows[0]["ND"]);
+                DataSet saved = HATL.Common.DataTransformer.Compresser.DecompressFileToDataSet(file);
+                Assert.Equal("2024", saved.Tables["COMMON"].Rows[0]["ND"]);
+                Assert.Equal(new[] { "Wang", "Li" }, saved.Tables["JS_SB_GS_KJGRSDSBGB_NEW_MX"].Rows.Cast<DataRow>().Select(r => r["XM"] as string).Where(x => x != null));
                 Assert.DoesNotContain("扣缴个人所得税报告表", Items(screen, "cobAdd"));
                 Assert.Equal(new[] { "扣缴个人所得税报告表" }, Items(screen, "cobModify"));
                 Assert.Equal("扣缴个人所得税报告表", Ui.Get<ListView>(screen, "listView1").Items.Cast<ListViewItem>().Single().Text);

@@ -39,6 +39,7 @@ namespace ETaxStarTaxGold3Client.DataHelper
                     grid.Dock = DockStyle.Fill;
                     grid.AllowUserToAddRows = true;
                     grid.DataSource = table;
+                    grid.CellEndEdit += delegate { grid.BindingContext[table].EndCurrentEdit(); };
                     page.Controls.Add(grid);
                     tables.TabPages.Add(page);
                 }
