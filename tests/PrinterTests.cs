@@ -18,10 +18,10 @@ namespace ETaxStarTaxGold3Client.Tests
         /// </summary>
         private static void Add33G3(Ui ui, FinancialReport screen, params decimal[] incomes)
         {
-            ReportScreenTests.Add(ui, screen, "33G3", "2024", tables =>
+            ReportScreenTests.Add(ui, screen, "33G3", "2024", grids =>
             {
-                tables.Single(t => t.TableName == "JS_SB_GS_KJGRSDSBGB_NEW").Rows[0]["YBHYBZ"] = "Y";
-                DataTable detail = tables.Single(t => t.TableName == "JS_SB_GS_KJGRSDSBGB_NEW_MX");
+                grids.Single(g => g.Name == "JS_SB_GS_KJGRSDSBGB_NEW").Rows[0].Cells["YBHYBZ"].Value = "Y";
+                DataGridView detail = grids.Single(g => g.Name == "JS_SB_GS_KJGRSDSBGB_NEW_MX");
                 detail.Rows.Clear();
                 for (int i = 0; i < incomes.Length; i++)
                     detail.Rows.Add("张" + i, "13010019800101000" + i, i == 0 ? "0200" : "0101", incomes[i]);

@@ -28,32 +28,32 @@ namespace ETaxStarTaxGold3Client.Tests
         }
 
         /// <summary>
-        /// The editor titled title: change edits its tables, then 保存.
+        /// The editor titled title: change sets its grids' cells, then 保存.
         /// </summary>
-        internal static Func<Form, bool> Edit(string title, Action<DataTable[]> change)
+        internal static Func<Form, bool> Edit(string title, Action<DataGridView[]> change)
         {
             return form =>
             {
                 if (form.Text != title)
                     return false;
-                change(Ui.All<DataGridView>(form).Select(g => (DataTable)g.DataSource).ToArray());
+                change(Ui.All<DataGridView>(form).ToArray());
                 Ui.All<System.Windows.Forms.Button>(form).Single(b => b.Text == "保存").PerformClick();
                 return true;
             };
         }
 
         /// <summary>
-        /// Adds a report of the type through 添加, setting ND and the given table's columns.
+        /// Adds a report of the type through 添加, setting ND and the given grids' cells.
         /// </summary>
-        internal static void Add(Ui ui, FinancialReport screen, string code, string nd, Action<DataTable[]> change = null)
+        internal static void Add(Ui ui, FinancialReport screen, string code, string nd, Action<DataGridView[]> change = null)
         {
             ComboBoxNotInput cobAdd = Ui.Get<ComboBoxNotInput>(screen, "cobAdd");
             cobAdd.SelectedValue = code;
-            ui.Then(Edit(cobAdd.SelectedText, tables =>
+            ui.Then(Edit(cobAdd.SelectedText, grids =>
             {
-                tables.Single(t => t.TableName == "COMMON").Rows[0]["ND"] = nd;
+                grids.Single(g => g.Name == "COMMON").Rows[0].Cells["ND"].Value = nd;
                 if (change != null)
-                    change(tables);
+                    change(grids);
             }));
             Ui.Click(screen, "btnAdd_Click");
             Assert.Equal(0, ui.Pending);
@@ -87,37 +87,39 @@ namespace ETaxStarTaxGold3Client.Tests
             Ui.Run(ui =>
             {
                 FinancialReport screen = Screen();
-                DataRow common = null;
                 ComboBoxNotInput cobAdd = Ui.Get<ComboBoxNotInput>(screen, "cobAdd");
                 cobAdd.SelectedValue = "33G3";
                 ui.Then(form =>
                 {
-                    // Types a name into the first row, then starts the new row with a second one.
+                    // Types a name into the first row, then starts the new row with each next one;
+                    // abc in SR is refused.
                     DataGridView grid = Ui.All<DataGridView>(form).SingleOrDefault(g => g.Name == "JS_SB_GS_KJGRSDSBGB_NEW_MX");
                     if (grid == null)
                         return false;
                     ((TabControl)grid.Parent.Parent).SelectedTab = (TabPage)grid.Parent;
-                    foreach (string name in new[] { "Wang", "Li" })
+                    foreach (string name in new[] { "Wang", "Li", "Zhao" })
                     {
                         grid.CurrentCell = grid.Rows[name == "Wang" ? 0 : grid.NewRowIndex].Cells["XM"];
                         grid.BeginEdit(true);
                         grid.EditingControl.Text = name;
                         grid.EndEdit();
                     }
-                    return Edit("扣缴个人所得税报告表", tables =>
-                    {
-                        common = tables.Single(t => t.TableName == "COMMON").Rows[0];
-                        common["ND"] = "2024";
-                    })(form);
+                    grid.CurrentCell = grid.Rows[0].Cells["SR"];
+                    grid.BeginEdit(true);
+                    grid.EditingControl.Text = "abc";
+                    Assert.False(grid.EndEdit());
+                    return Edit("扣缴个人所得税报告表", grids => grids.Single(g => g.Name == "COMMON").Rows[0].Cells["ND"].Value = "2024")(form);
                 });
                 Ui.Click(screen, "btnAdd_Click");
 
-                Assert.Equal("石家庄示例商贸有限公司", common["NSRMC"]);
-                Assert.Equal("130100000000001", common["NSRSBH"]);
                 string file = Directory.GetFiles("Report", "*.fr").Single();
                 DataSet saved = HATL.Common.DataTransformer.Compresser.DecompressFileToDataSet(file);
-                Assert.Equal("2024", saved.Tables["COMMON"].Rows[0]["ND"]);
-                Assert.Equal(new[] { "Wang", "Li" }, saved.Tables["JS_SB_GS_KJGRSDSBGB_NEW_MX"].Rows.Cast<DataRow>().Select(r => r["XM"] as string).Where(x => x != null));
+                DataRow common = saved.Tables["COMMON"].Rows[0];
+                Assert.Equal("2024", common["ND"]);
+                Assert.Equal("石家庄示例商贸有限公司", common["NSRMC"]);
+                Assert.Equal("130100000000001", common["NSRSBH"]);
+                Assert.Equal(new[] { "Wang", "Li", "Zhao" }, saved.Tables["JS_SB_GS_KJGRSDSBGB_NEW_MX"].Rows.Cast<DataRow>().Select(r => r["XM"] as string));
+                Assert.DoesNotContain("abc", saved.GetXml());
                 Assert.DoesNotContain("扣缴个人所得税报告表", Items(screen, "cobAdd"));
                 Assert.Equal(new[] { "扣缴个人所得税报告表" }, Items(screen, "cobModify"));
                 Assert.Equal("扣缴个人所得税报告表", Ui.Get<ListView>(screen, "listView1").Items.Cast<ListViewItem>().Single().Text);
@@ -136,16 +138,16 @@ namespace ETaxStarTaxGold3Client.Tests
                 ComboBoxNotInput cobModify = Ui.Get<ComboBoxNotInput>(screen, "cobModify");
                 cobModify.SelectedIndex = 0;
                 string shownNd = null;
-                ui.Then(Edit("小企业会计准则财务报表（年报）", tables =>
+                ui.Then(Edit("小企业会计准则财务报表（年报）", grids =>
                 {
-                    DataTable common = tables.Single(t => t.TableName == "COMMON");
-                    shownNd = (string)common.Rows[0]["ND"];
-                    common.Rows[0]["ND"] = "2023";
+                    DataGridViewCell nd = grids.Single(g => g.Name == "COMMON").Rows[0].Cells["ND"];
+                    shownNd = (string)nd.Value;
+                    nd.Value = "2023";
                 }));
                 Ui.Click(screen, "btnModify_Click");
                 Assert.Equal("2024", shownNd);
 
-                ui.Then(Edit("小企业会计准则财务报表（年报）", tables => shownNd = (string)tables.Single(t => t.TableName == "COMMON").Rows[0]["ND"]));
+                ui.Then(Edit("小企业会计准则财务报表（年报）", grids => shownNd = (string)grids.Single(g => g.Name == "COMMON").Rows[0].Cells["ND"].Value));
                 Ui.Click(screen, "btnModify_Click");
                 Assert.Equal("2023", shownNd);
                 Assert.Single(Directory.GetFiles("Report", "*.fr"));

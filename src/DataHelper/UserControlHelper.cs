@@ -1,3 +1,4 @@
+using System;
 using System.Data;
 using System.IO;
 using System.Windows.Forms;
@@ -38,8 +39,25 @@ namespace ETaxStarTaxGold3Client.DataHelper
                     grid.Name = table.TableName;
                     grid.Dock = DockStyle.Fill;
                     grid.AllowUserToAddRows = true;
-                    grid.DataSource = table;
-                    grid.CellEndEdit += delegate { grid.BindingContext[table].EndCurrentEdit(); };
+                    // Filled from the table and written back at 保存: under Mono a grid bound to it
+                    // adds an empty row for each row added through its new row.
+                    foreach (DataColumn column in table.Columns)
+                        grid.Columns.Add(column.ColumnName, column.ColumnName);
+                    foreach (DataRow row in table.Rows)
+                        grid.Rows.Add(row.ItemArray);
+                    grid.CellValidating += delegate(object sender, DataGridViewCellValidatingEventArgs e)
+                    {
+                        if ("".Equals(e.FormattedValue))
+                            return;
+                        try
+                        {
+                            table.NewRow()[e.ColumnIndex] = e.FormattedValue;
+                        }
+                        catch (ArgumentException)
+                        {
+                            e.Cancel = true;
+                        }
+                    };
                     page.Controls.Add(grid);
                     tables.TabPages.Add(page);
                 }
@@ -50,7 +68,21 @@ namespace ETaxStarTaxGold3Client.DataHelper
                 save.Click += delegate
                 {
                     foreach (TabPage page in tables.TabPages)
-                        ((DataGridView)page.Controls[0]).EndEdit();
+                    {
+                        DataGridView grid = (DataGridView)page.Controls[0];
+                        grid.EndEdit();
+                        DataTable table = ds.Tables[grid.Name];
+                        table.Rows.Clear();
+                        foreach (DataGridViewRow row in grid.Rows)
+                        {
+                            if (row.IsNewRow)
+                                continue;
+                            DataRow added = table.NewRow();
+                            foreach (DataGridViewCell cell in row.Cells)
+                                added[cell.ColumnIndex] = cell.Value == null || "".Equals(cell.Value) ? DBNull.Value : cell.Value;
+                            table.Rows.Add(added);
+                        }
+                    }
                     Directory.CreateDirectory(ReportHelper.ReportFolder);
                     Compresser.CompressDataSetToFile(Path.Combine(ReportHelper.ReportFolder, guid + ".fr"), guid + ".xml", ds);
                     editor.DialogResult = DialogResult.OK;
